@@ -1,0 +1,48 @@
+using System.Runtime.CompilerServices;
+using BepInEx;
+using HarmonyLib;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityEngine.Events;
+
+namespace CyberGrindRoulette
+{
+    [BepInPlugin("com.custom.cybergrindroulette", "Cyber Grind Roulette", "1.8.4")]
+    public class Plugin : BaseUnityPlugin
+    {
+        private void Awake()
+        {
+            var harmony = new Harmony("com.custom.cybergrindroulette");
+            harmony.PatchAll();
+            SceneManager.sceneLoaded += new UnityAction<Scene, LoadSceneMode>(OnSceneLoaded);
+            SceneManager.sceneUnloaded += new UnityAction<Scene>(OnSceneUnloaded);
+            Logger.LogInfo("Cyber Grind Roulette 1.8.4 loaded!");
+        }
+
+        private void OnDestroy()
+        {
+            // A new delegate still removes the earlier subscription, because delegates compare
+            // equal by target and method. Without this, scene events would keep calling into a
+            // destroyed plugin.
+            SceneManager.sceneLoaded -= new UnityAction<Scene, LoadSceneMode>(OnSceneLoaded);
+            SceneManager.sceneUnloaded -= new UnityAction<Scene>(OnSceneUnloaded);
+            RouletteManager.ResetAll(true);
+            RouletteManager.DestroyCornerHud();
+        }
+
+        private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            // Resetting on both load and unload keeps challenge state and the HUD from carrying
+            // between levels.
+            RouletteManager.ResetAll(true);
+            RouletteManager.DestroyCornerHud();
+        }
+
+        private void OnSceneUnloaded(Scene scene)
+        {
+            RouletteManager.ResetAll(true);
+            RouletteManager.DestroyCornerHud();
+        }
+    }
+}
