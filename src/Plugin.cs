@@ -20,6 +20,28 @@ namespace CyberGrindRoulette
             Logger.LogInfo("Cyber Grind Roulette 1.8.4 loaded!");
         }
 
+        // Unity calls this every frame.
+        private void Update()
+        {
+            EndlessGrid grid = EndlessGrid.Instance;
+            if (grid == null) return;
+
+            RouletteManager.SyncCornerHudVisibility(grid);
+            RouletteManager.TryPickPriorityTarget(grid);
+
+            RouletteManager.HudRefreshTimer -= Time.deltaTime;
+            if (RouletteManager.HudRefreshTimer <= 0f)
+            {
+                RouletteManager.HudRefreshTimer = 0.25f;
+                RouletteManager.UpdateCornerHudText();
+            }
+
+            if (RouletteManager.HasModifier(WaveModifier.ArenaDecay))
+            {
+                RouletteManager.UpdateArenaDecay(grid, NewMovement.Instance);
+            }
+        }
+
         private void OnDestroy()
         {
             // A new delegate still removes the earlier subscription, because delegates compare

@@ -872,12 +872,18 @@ namespace CyberGrindRoulette
                 }
             }
             // Orders cells by distance from the grid centre (7.5, 7.5) so the collapse spreads
-            // outward. A fresh jitter of up to ±0.45 is added on every comparison, so cells at
-            // about the same distance do not fall in a fixed pattern.
+            // outward. A jitter of up to ±0.45, drawn once per cell so that the sort's comparisons
+            // stay consistent, keeps cells at about the same distance from falling in a fixed
+            // pattern.
+            Dictionary<Vector2Int, float> sortKeys = new Dictionary<Vector2Int, float>();
+            foreach (Vector2Int c in DecayOrder)
+            {
+                sortKeys[c] = Vector2.Distance(new Vector2(c.x, c.y), new Vector2(7.5f, 7.5f)) + UnityEngine.Random.Range(-0.45f, 0.45f);
+            }
             DecayOrder.Sort((a, b) =>
             {
-                float distA = Vector2.Distance(new Vector2(a.x, a.y), new Vector2(7.5f, 7.5f)) + UnityEngine.Random.Range(-0.45f, 0.45f);
-                float distB = Vector2.Distance(new Vector2(b.x, b.y), new Vector2(7.5f, 7.5f)) + UnityEngine.Random.Range(-0.45f, 0.45f);
+                float distA = sortKeys[a];
+                float distB = sortKeys[b];
                 return distA.CompareTo(distB);
             });
         }
