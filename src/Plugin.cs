@@ -40,6 +40,7 @@ namespace CyberGrindRoulette
             {
                 RouletteManager.UpdateArenaDecay(grid, NewMovement.Instance);
             }
+            ModifierEffects.Update(grid, NewMovement.Instance);
         }
 
         private void OnDestroy()
