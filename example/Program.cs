@@ -35,9 +35,9 @@ for (int wave = 1; wave <= waves; wave++)
     float shotMin = float.MaxValue, shotMax = 0f, rise = 0f, parryDamage = 0f;
     Vector3 hookPull = Vector3.zero;
     bool slid = false;
-    int rocketHits = 0;
+    int rocketHits = 0, orbHits = 0;
     var refused = new SortedSet<int>();
-    GameObject rocket = null;
+    GameObject rocket = null, orb = null;
     BlackHoleProjectile hole = UnityEngine.Object.FindObjectsOfType<BlackHoleProjectile>().FirstOrDefault();
     float holeStart = hole != null ? Vector3.Distance(hole.transform.position, v1.transform.position) : 0f;
 
@@ -54,6 +54,7 @@ for (int wave = 1; wave <= waves; wave++)
                 parryDamage = before - enemies.Sum(e => e.health);
                 break;
             case 3:
+                v1.rb.velocity = Vector3.zero;
                 v1.GetComponent<HookArm>().Throw();
                 hookPull = v1.rb.velocity;
                 v1.rb.velocity = Vector3.zero;
@@ -67,15 +68,24 @@ for (int wave = 1; wave <= waves; wave++)
                 rocket = new GameObject("Rocket");
                 rocket.AddComponent<Grenade>().rocket = true;
                 rocket.AddComponent<Rigidbody>().velocity = new Vector3(0f, -30f, 10f);
+                orb = new GameObject("Enemy projectile");
+                orb.AddComponent<Projectile>();
+                orb.AddComponent<Rigidbody>().velocity = new Vector3(0f, -20f, -10f);
                 break;
             case 160:
                 Panel();
                 break;
         }
+        // The rocket and the projectile hit the floor every 0.2 s while they last.
         if (frame > 5 && frame % 2 == 0 && rocket != null && rocketHits < 6)
         {
             rocketHits++;
             rocket.GetComponent<Grenade>().OnCollisionEnter(new Collision(floor, Vector3.up));
+        }
+        if (frame > 5 && frame % 2 == 0 && orb != null && orbHits < 6)
+        {
+            orbHits++;
+            orb.GetComponent<Projectile>().OnCollisionEnter(new Collision(floor, Vector3.up));
         }
         if (frame % 4 == 0)
         {
@@ -100,13 +110,15 @@ for (int wave = 1; wave <= waves; wave++)
     float lowest = grid.cubes.SelectMany(row => row).Min(c => c.transform.position.y);
     Console.WriteLine($"  enemies down {enemies.Count(e => e.dead)}/{enemies.Count}, floating {enemies.Count(e => !e.GetComponent<Rigidbody>().isKinematic && e.GetComponent<Rigidbody>().velocity.y > 0f)}; gun shot x{shotMin:F2}..x{shotMax:F2}; parry shockwave damage {parryDamage:F1}");
     Console.WriteLine($"  gravity {Physics.gravity.y}; hook pull {hookPull}; slide {(slid ? "started" : "blocked")}; V1 rise speed {rise:F0}");
-    Console.WriteLine($"  rocket {(rocket == null ? $"exploded on hit {rocketHits}" : $"still bouncing after {rocketHits} hits")}; weapon slots refused: {(refused.Count == 0 ? "none" : string.Join(",", refused))}");
+    Console.WriteLine($"  rocket {Hits(rocket, rocketHits)}, enemy projectile {Hits(orb, orbHits)}; weapon slots refused: {(refused.Count == 0 ? "none" : string.Join(",", refused))}");
     Console.WriteLine($"  black hole {(hole == null ? "none" : $"{holeStart:F1} -> {Vector3.Distance(hole.transform.position, v1.transform.position):F1} from V1")}; fallen cells {RouletteManager.CollapsedCubeIds.Count}, lowest cube at y {lowest:F1}");
     Console.WriteLine($"  V1 {(v1.dead ? "DIED" : "lived")}: hp {v1.hp}, hard damage {v1.antiHp:F1}; panel {(RouletteManager.CornerHudCanvasObj != null && RouletteManager.CornerHudCanvasObj.activeSelf ? "shown" : "hidden")}");
 }
 
 SceneManager.LoadScene("Main Menu");
 Console.WriteLine($"=== left the arena: waves in run {RouletteManager.WavesPlayedInRun}, modifiers {RouletteManager.ActiveModifiers.Count}, gravity {Physics.gravity.y}, panel {(RouletteManager.CornerHudCanvasObj == null ? "gone" : "kept")}");
+
+string Hits(GameObject shot, int hits) => shot == null ? $"exploded on hit {hits}" : $"still bouncing after {hits} hits";
 
 // Prints the panel when it has changed since it was last printed.
 void Panel()

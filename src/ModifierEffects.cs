@@ -16,7 +16,47 @@ namespace CyberGrindRoulette
         {
             float dt = Time.deltaTime;
             if (ShockwaveCooldown > 0f) ShockwaveCooldown -= dt;
+            if (LavaHitCooldown > 0f) LavaHitCooldown -= dt;
+
+            if (HasModifier(WaveModifier.ZeroGravity))
+            {
+                FloatSmallEnemies();
+            }
+            if (HasModifier(WaveModifier.ArenaDecay))
+            {
+                LowerCollapsedCubes(grid, dt);
+            }
             if (player == null || player.dead) return;
+
+            // Пол — это лава: касание пола = 10 HP и подброс
+            if (HasModifier(WaveModifier.FloorIsLava) && player.gc != null && player.gc.onGround && LavaHitCooldown <= 0f)
+            {
+                LavaHitCooldown = 0.5f;
+                player.GetHurt(10, false, 1f, false, false, 0f, false);
+                if (player.rb != null)
+                {
+                    Vector3 v = player.rb.velocity;
+                    player.rb.velocity = new Vector3(v.x, 30f, v.z);
+                }
+            }
+
+            // Приоритетная цель: после таймера жёсткий урон каждую секунду, пока цель жива
+            if (HasModifier(WaveModifier.PriorityTarget) && PriorityEnemy != null && !PriorityEnemy.dead)
+            {
+                if (PriorityTimer > 0f)
+                {
+                    PriorityTimer -= dt;
+                }
+                else
+                {
+                    HardDamageTickTimer -= dt;
+                    if (HardDamageTickTimer <= 0f)
+                    {
+                        HardDamageTickTimer = 1f;
+                        player.GetHurt(10, false, 1f, false, false, 1f, false);
+                    }
+                }
+            }
 
             // Жажда крови: -6 HP каждую секунду
             if (HasModifier(WaveModifier.Bloodlust))
@@ -28,6 +68,71 @@ namespace CyberGrindRoulette
                     player.GetHurt(6, false, 0f, false, false, 0f, false);
                 }
             }
+        }
+
+        /// <summary>
+        /// Невесомость: every living enemy that isn't heavy is taken once, loses its kinematic
+        /// hold and drifts up.
+        /// </summary>
+        private static void FloatSmallEnemies()
+        {
+            foreach (EnemyIdentifier eid in Object.FindObjectsOfType<EnemyIdentifier>())
+            {
+                if (eid == null || eid.dead || IsHeavyEnemy(eid.enemyType) || !ProcessedEnemyIds.Add(eid.GetInstanceID())) continue;
+
+                Rigidbody rb = eid.GetComponent<Rigidbody>();
+                if (rb != null)
+                {
+                    rb.isKinematic = false;
+                    rb.velocity = Vector3.up * 2f;
+                    FloatingRigidbodies.Add(rb);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Распад арены: collapsed cubes sink 25 units a second, down to 40 below where they
+        /// stood. RestoreArenaAfterDecay puts them back.
+        /// </summary>
+        private static void LowerCollapsedCubes(EndlessGrid grid, float dt)
+        {
+            if (grid == null || grid.cubes == null || CollapsedCubeIds.Count == 0) return;
+
+            for (int x = 0; x < 16; x++)
+            {
+                if (grid.cubes[x] == null) continue;
+                for (int z = 0; z < 16; z++)
+                {
+                    EndlessCube cube = grid.cubes[x][z];
+                    if (cube == null) continue;
+                    int id = cube.GetInstanceID();
+                    if (CollapsedCubeIds.Contains(id) && SavedCubeHeights.TryGetValue(id, out float savedY))
+                    {
+                        Vector3 pos = cube.transform.position;
+                        cube.transform.position = new Vector3(pos.x, Mathf.Max(savedY - 40f, pos.y - 25f * dt), pos.z);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Рикошетная арена: bounces the rocket or projectile off the surface it hit, reflecting
+        /// its velocity. Returns false when it must explode as usual: after its third bounce, or
+        /// without a Rigidbody. A contact within 0.1 second of its last bounce is not counted.
+        /// </summary>
+        public static bool TryBounce(Component shot, Vector3 normal)
+        {
+            int id = shot.GetInstanceID();
+            if (RocketBounceCooldowns.TryGetValue(id, out float lastBounce) && Time.time - lastBounce < 0.1f) return true;
+
+            RocketBounces.TryGetValue(id, out int bounces);
+            Rigidbody rb = shot.GetComponent<Rigidbody>();
+            if (bounces >= 3 || rb == null) return false;
+
+            rb.velocity = Vector3.Reflect(rb.velocity, normal);
+            RocketBounces[id] = bounces + 1;
+            RocketBounceCooldowns[id] = Time.time;
+            return true;
         }
 
         /// <summary>

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Reflection;
 using HarmonyLib;
 using UnityEngine;
 
@@ -77,6 +79,67 @@ namespace CyberGrindRoulette
         private static bool Prefix(int targetSlot)
         {
             return !(RouletteManager.HasModifier(WaveModifier.WeaponEmbargo) && targetSlot == RouletteManager.BlockedWeaponSlot);
+        }
+    }
+
+    /// <summary>
+    /// Невесомость: CTRL does nothing, neither the slide nor the slam starts.
+    /// </summary>
+    [HarmonyPatch]
+    internal static class ZeroGravityCtrlPatch
+    {
+        private static IEnumerable<MethodBase> TargetMethods()
+        {
+            yield return AccessTools.Method(typeof(NewMovement), nameof(NewMovement.StartSlide));
+            yield return AccessTools.Method(typeof(NewMovement), nameof(NewMovement.StartSlam));
+        }
+
+        private static bool Prefix()
+        {
+            return !RouletteManager.PlayerInZeroG;
+        }
+    }
+
+    /// <summary>
+    /// Невесомость: the whiplash sends V1 toward the arena's centre, the point that the black
+    /// hole and the decay order also use.
+    /// </summary>
+    [HarmonyPatch(typeof(HookArm), nameof(HookArm.Throw))]
+    internal static class HookToCentrePatch
+    {
+        private static void Postfix()
+        {
+            NewMovement player = NewMovement.Instance;
+            EndlessGrid grid = EndlessGrid.Instance;
+            if (!RouletteManager.PlayerInZeroG || player == null || player.rb == null || grid == null) return;
+
+            Vector3 centre = grid.transform.position + new Vector3(37.5f, 0f, 37.5f);
+            player.rb.velocity = (centre - player.transform.position).normalized * 40f;
+        }
+    }
+
+    /// <summary>
+    /// Рикошетная арена: a rocket or an enemy projectile that hits anything but an enemy or V1
+    /// bounces instead of exploding.
+    /// </summary>
+    [HarmonyPatch]
+    internal static class RicochetPatch
+    {
+        private static IEnumerable<MethodBase> TargetMethods()
+        {
+            yield return AccessTools.Method(typeof(Grenade), "OnCollisionEnter");
+            yield return AccessTools.Method(typeof(Projectile), "OnCollisionEnter");
+        }
+
+        private static bool Prefix(MonoBehaviour __instance, Collision collision)
+        {
+            Grenade grenade = __instance as Grenade;
+            if (!RouletteManager.HasModifier(WaveModifier.RicochetArena) || (grenade != null && !grenade.rocket)) return true;
+
+            GameObject other = collision.gameObject;
+            if (other != null && (other.GetComponent<EnemyIdentifier>() != null || other.GetComponent<NewMovement>() != null)) return true;
+
+            return !ModifierEffects.TryBounce(__instance, collision.GetContact(0).normal);
         }
     }
 }
