@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CyberGrindRoulette;
+using HarmonyLib;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -29,6 +30,21 @@ public class RouletteTests
         Assert.Empty(PlayedModifiersInRun);
         Assert.Equal(-40f, Physics.gravity.y);
         Assert.True(CornerHudCanvasObj == null);
+    }
+
+    [Fact]
+    public void PluginDestroyed_ClearsRunEffectsAndPanel()
+    {
+        Game.ArenaWith(WaveModifier.ZeroGravity);
+        Object.Destroy(Object.FindObjectsOfType<Plugin>().Single().gameObject);
+
+        Assert.Equal(0, WavesPlayedInRun);
+        Assert.Equal(-40f, Physics.gravity.y);
+        Assert.True(CornerHudCanvasObj == null);
+
+        // Loaded again for the other tests, with its patches taken out first so they don't apply twice.
+        new Harmony("com.custom.cybergrindroulette").UnpatchAll("com.custom.cybergrindroulette");
+        Host.LoadPlugin();
     }
 
     [Fact]
