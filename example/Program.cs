@@ -92,7 +92,7 @@ for (int wave = 1; wave <= waves; wave++)
             // V1 takes the enemies in order and leaves the marked one for last.
             EnemyIdentifier target = enemies.FirstOrDefault(e => !e.dead && e != RouletteManager.PriorityEnemy) ?? enemies.FirstOrDefault(e => !e.dead);
             float damage = Host.Shoot(target);
-            shotMin = Mathf.Max(0f, Math.Min(shotMin, damage));
+            shotMin = Math.Min(shotMin, damage);
             shotMax = Mathf.Max(shotMax, damage);
         }
         if (frame % 20 == 10) v1.GetHurt(5, true, 1f, false, false, 0.35f, false);
