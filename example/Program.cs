@@ -93,7 +93,7 @@ for (int wave = 1; wave <= waves; wave++)
             EnemyIdentifier target = enemies.FirstOrDefault(e => !e.dead && e != RouletteManager.PriorityEnemy) ?? enemies.FirstOrDefault(e => !e.dead);
             float damage = Host.Shoot(target);
             shotMin = Math.Min(shotMin, damage);
-            shotMax = Mathf.Max(shotMax, damage);
+            shotMax = Math.Max(shotMax, damage);
         }
         if (frame % 20 == 10) v1.GetHurt(5, true, 1f, false, false, 0.35f, false);
         if (frame % 30 == 15) v1.GetHealth(10, false);

@@ -91,26 +91,20 @@ namespace CyberGrindRoulette
         }
 
         /// <summary>
-        /// Распад арены: collapsed cubes sink 25 units a second, down to 40 below where they
+        /// Распад арены: the cubes of collapsed cells sink 25 units a second, down to 40 below where they
         /// stood. RestoreArenaAfterDecay puts them back.
         /// </summary>
         private static void LowerCollapsedCubes(EndlessGrid grid, float dt)
         {
-            if (grid == null || grid.cubes == null || CollapsedCubeIds.Count == 0) return;
+            if (grid == null || grid.cubes == null) return;
 
-            for (int x = 0; x < 16; x++)
+            foreach (Vector2Int coord in CollapsedCoords)
             {
-                if (grid.cubes[x] == null) continue;
-                for (int z = 0; z < 16; z++)
+                EndlessCube cube = grid.cubes[coord.x] != null ? grid.cubes[coord.x][coord.y] : null;
+                if (cube != null && SavedCubeHeights.TryGetValue(cube.GetInstanceID(), out float savedY))
                 {
-                    EndlessCube cube = grid.cubes[x][z];
-                    if (cube == null) continue;
-                    int id = cube.GetInstanceID();
-                    if (CollapsedCubeIds.Contains(id) && SavedCubeHeights.TryGetValue(id, out float savedY))
-                    {
-                        Vector3 pos = cube.transform.position;
-                        cube.transform.position = new Vector3(pos.x, Mathf.Max(savedY - 40f, pos.y - 25f * dt), pos.z);
-                    }
+                    Vector3 pos = cube.transform.position;
+                    cube.transform.position = new Vector3(pos.x, Mathf.Max(savedY - 40f, pos.y - 25f * dt), pos.z);
                 }
             }
         }
