@@ -126,6 +126,7 @@ public class ArenaModifierTests
     [Fact]
     public void ArenaDecay_CellsFallAsEnemiesDie_KillV1_RestoredNextWave()
     {
+        Random.InitState(1);
         EndlessGrid grid = Game.ArenaWith(WaveModifier.ArenaDecay);
         V1.transform.position = grid.cubes[0][0].transform.position;
         var enemies = Host.SpawnEnemies(grid, 10f);
