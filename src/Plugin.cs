@@ -1,10 +1,7 @@
-using System.Runtime.CompilerServices;
 using BepInEx;
 using HarmonyLib;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using UnityEngine.Events;
 
 namespace CyberGrindRoulette
 {
@@ -15,8 +12,8 @@ namespace CyberGrindRoulette
         {
             var harmony = new Harmony("com.custom.cybergrindroulette");
             harmony.PatchAll();
-            SceneManager.sceneLoaded += new UnityAction<Scene, LoadSceneMode>(OnSceneLoaded);
-            SceneManager.sceneUnloaded += new UnityAction<Scene>(OnSceneUnloaded);
+            SceneManager.sceneLoaded += OnSceneLoaded;
+            SceneManager.sceneUnloaded += OnSceneUnloaded;
             Logger.LogInfo("Cyber Grind Roulette 1.8.4 loaded!");
         }
 
@@ -45,11 +42,9 @@ namespace CyberGrindRoulette
 
         private void OnDestroy()
         {
-            // A new delegate still removes the earlier subscription, because delegates compare
-            // equal by target and method. Without this, scene events would keep calling into a
-            // destroyed plugin.
-            SceneManager.sceneLoaded -= new UnityAction<Scene, LoadSceneMode>(OnSceneLoaded);
-            SceneManager.sceneUnloaded -= new UnityAction<Scene>(OnSceneUnloaded);
+            // Without this, scene events would keep calling into a destroyed plugin.
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+            SceneManager.sceneUnloaded -= OnSceneUnloaded;
             RouletteManager.ResetAll(true);
             RouletteManager.DestroyCornerHud();
         }
