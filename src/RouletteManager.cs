@@ -583,7 +583,7 @@ namespace CyberGrindRoulette
             {
                 // Gravity is written back only if zero-G set it, so gravity changed by anything
                 // else is not overwritten.
-                UnityEngine.Physics.gravity = VanillaGravity;
+                Physics.gravity = VanillaGravity;
             }
             PlayerInZeroG = false;
             ProcessedEnemyIds.Clear();
@@ -880,12 +880,7 @@ namespace CyberGrindRoulette
             {
                 sortKeys[c] = Vector2.Distance(new Vector2(c.x, c.y), new Vector2(7.5f, 7.5f)) + UnityEngine.Random.Range(-0.45f, 0.45f);
             }
-            DecayOrder.Sort((a, b) =>
-            {
-                float distA = sortKeys[a];
-                float distB = sortKeys[b];
-                return distA.CompareTo(distB);
-            });
+            DecayOrder.Sort((a, b) => sortKeys[a].CompareTo(sortKeys[b]));
         }
 
         public static void UpdateArenaDecay(EndlessGrid grid, NewMovement player)
